@@ -8,17 +8,18 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using Telerik.Windows.Controls;
 using System.Windows.Threading;
+using System.Runtime.CompilerServices;
 
 namespace RadButtonBug
 {
     public class ButtonExtensions
     {
         /// <summary>
-        /// Keyed by element so that setting a new command replaces the previous helper; the static
-        /// dictionary keeps each helper, and through it each element, alive until the property is
-        /// cleared.
+        /// Keyed by element so that setting a new command replaces the previous helper; the weak
+        /// table keeps each helper alive only as long as its element, so an element that leaves the
+        /// page can still be collected.
         /// </summary>
-        static Dictionary<FrameworkElement, Helper> helpers = new Dictionary<FrameworkElement, Helper>();
+        static ConditionalWeakTable<FrameworkElement, Helper> helpers = new ConditionalWeakTable<FrameworkElement, Helper>();
 
         public static readonly DependencyProperty CommandToEnsureProperty =
             DependencyProperty.RegisterAttached(
@@ -51,7 +52,8 @@ namespace RadButtonBug
                     Helper h = new Helper();
                     h.Command = e.NewValue as DelegateCommand;
                     h.SetBinding(Helper.IsEnabledHelperProperty, b);
-                    helpers[element] = h;
+                    helpers.Remove(element);
+                    helpers.Add(element, h);
                 }
                 else
                 {
