@@ -28,7 +28,7 @@ namespace RadButtonBug
 
         public static object GetCommandToEnsure(DependencyObject obj)
         {
-            return (object)obj.GetValue(CommandToEnsureProperty);
+            return obj.GetValue(CommandToEnsureProperty);
         }
 
         public static void SetCommandToEnsure(DependencyObject obj, object value)
