@@ -38,7 +38,7 @@ namespace RadButtonBug
             this.Dispatcher = dispatcher;
         }
 
-        private void GetBusy(object sender)
+        private void GetBusy(object parameter)
         {
             // The work item runs off the UI thread, so every change to bound state is marshalled
             // back through the dispatcher; the two sleeps space the steps so that IsBusy is true
@@ -54,7 +54,7 @@ namespace RadButtonBug
                     });
         }
 
-        private void Toggle(object s)
+        private void Toggle(object parameter)
         {
             // Each command's CanExecuteTest reads this flag, so the commands only notice the flip
             // after InvalidateCanExecute is called on each of them below.
@@ -70,13 +70,13 @@ namespace RadButtonBug
             OnPropertyChanged(() => ShouldBeEnabled);
         }
 
-        private void DoTest(object sender)
+        private void DoTest(object parameter)
         {
             // A command parameter, if one is given, is shown in place of the default text.
-            MessageBox.Show(sender != null ? sender.ToString() : "Some test");
+            MessageBox.Show(parameter != null ? parameter.ToString() : "Some test");
         }
 
-        private bool CanExecuteTest(object sender)
+        private bool CanExecuteTest(object parameter)
         {
             return _isTestEnabled;
         }
